@@ -36,8 +36,8 @@ namespace WPFControleSytabex
         DependencyProperty.Register("ProduitSelectionne", typeof(CSVProduits), typeof(ExcelEditorUserControl), new PropertyMetadata(null, OnProduitSelectionneChanged));
 
         /// <summary>
-        /// The static callback hands the change to the instance virtual method, which does nothing
-        /// here unless overridden.
+        /// The static callback hands the change to the instance virtual method, which raises
+        /// ProduitSelectionneChanged so the main window selects the product's row.
         /// </summary>
         private static void OnProduitSelectionneChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
@@ -49,8 +49,11 @@ namespace WPFControleSytabex
             }
         }
 
+        public event EventHandler ProduitSelectionneChanged;
+
         protected virtual void OnProduitSelectionneChanged(DependencyPropertyChangedEventArgs e)
         {
+            ProduitSelectionneChanged?.Invoke(this, EventArgs.Empty);
         }
 
        

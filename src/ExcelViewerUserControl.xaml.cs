@@ -6,7 +6,6 @@ using Microsoft.Web.WebView2.Core;
 using GemBox.Spreadsheet;
 using WPFControleSytabex.Model;
 using System.IO;
-using WPFControleSytabex.ViewModel;
 using System.Threading.Tasks;
 
 namespace WPFControleSytabex;

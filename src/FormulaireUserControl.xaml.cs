@@ -1,11 +1,8 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using WPFControleSytabex.CertificateCreators;
 using WPFControleSytabex.Foms;
-using WPFControleSytabex.Helpers;
 using WPFControleSytabex.Model;
-using WPFControleSytabex.ViewModel;
 
 namespace WPFControleSytabex
 {
