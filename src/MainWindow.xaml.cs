@@ -67,7 +67,10 @@ namespace WPFControleSytabex
         public int NbrProduitsSelectionnés { get; set; }
         public int NbrProduitsSelectionnésAddBdd { get; set; }
         public int NbrProduitsSelectionnésCreate { get; set; }
-        private string connectionString = "Server=203.0.113.10;Database=sytabex_api;User Id=SA;Password=<password>;";
+        /// <summary>
+        /// The SYTABEX_API_DB environment variable, when set, replaces this connection string.
+        /// </summary>
+        private string connectionString = Environment.GetEnvironmentVariable("SYTABEX_API_DB") ?? "Server=203.0.113.10;Database=sytabex_api;User Id=SA;Password=<password>;";
 
         /// <summary>
         /// Maps article code (column 0) to certificate code (column 9) from "Liste des

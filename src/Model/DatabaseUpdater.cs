@@ -10,8 +10,11 @@ namespace WPFControleSytabex.Model
     /// </summary>
     public class DatabaseUpdater
     {
-        private string localConnectionString = "Server=localhost\\SQLEXPRESS;Database=ApiLoginConnection;Trusted_Connection=True;TrustServerCertificate=True;";
-        private string remoteConnectionString = "Server=203.0.113.10;Database=sytabex_api;User Id=SA;Password=<PASSWORD>;";
+        /// <summary>
+        /// SYTABEX_LOCAL_DB and SYTABEX_API_DB, when set, replace these connection strings.
+        /// </summary>
+        private string localConnectionString = Environment.GetEnvironmentVariable("SYTABEX_LOCAL_DB") ?? "Server=localhost\\SQLEXPRESS;Database=ApiLoginConnection;Trusted_Connection=True;TrustServerCertificate=True;";
+        private string remoteConnectionString = Environment.GetEnvironmentVariable("SYTABEX_API_DB") ?? "Server=203.0.113.10;Database=sytabex_api;User Id=SA;Password=<PASSWORD>;";
 
         /// <summary>
         /// Products with no matching user keep their current user_id, but every row is still
