@@ -247,6 +247,9 @@ namespace WPFControleSytabex
                 // Choisir le chemin d'accès approprié
                 string chosenFolderPath = Directory.Exists(networkFolderPath) ? networkFolderPath : userFolderPath;
 
+                // Enregistrer le fournisseur CodePagesEncodingProvider
+                Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+
                 // Ouvrir le fichier en lecture partagée
                 using (var stream = new FileStream(System.IO.Path.Combine(chosenFolderPath, fileName), FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                 using (var reader = new StreamReader(stream, Encoding.GetEncoding("Windows-1252")))
