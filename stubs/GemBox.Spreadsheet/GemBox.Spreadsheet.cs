@@ -36,7 +36,7 @@ public abstract class SaveOptions
     internal abstract void Save(ExcelFile file, string path);
 }
 
-public sealed class HtmlSaveOptions : SaveOptions
+internal sealed class HtmlSaveOptions : SaveOptions
 {
     /// <summary>
     /// Writes the first sheet's used cells as one HTML table, each cell as Excel formats it.

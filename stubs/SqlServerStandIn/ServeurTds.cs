@@ -96,7 +96,7 @@ internal sealed class SessionTds : IDisposable
 
     public void Servir()
     {
-        while (LireMessage() is var (type, message))
+        while (LireMessage() is (byte type, byte[] message))
         {
             switch (type)
             {
