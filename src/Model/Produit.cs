@@ -91,8 +91,9 @@ namespace WPFControleSytabex.Model
         public List<Produit> ObtenirProduitsCTParReperageEtType(string type, int userid, string ancienReperage, string reperage, SqlConnection connection, string codeArticle)
         {
             List<Produit> produits = new List<Produit>();
-            // This can return null when the type is unknown. The queries then bind a null type id,
-            // so none of them match and the method returns an empty list.
+            // This can return null when the type is unknown. The queries then bind a SQL NULL type
+            // id (a plain null would be refused as a missing parameter), so none of them match and
+            // the method returns an empty list.
             string typeId = ObtenirTypeIdParType(type, connection);
 
             // This test comes before the prefix checks, so a cable search never reaches the tag
@@ -224,7 +225,7 @@ namespace WPFControleSytabex.Model
                      AND user_id = @userid
                      AND CodeArticle = @codeArticle", connection))
             {
-                command.Parameters.AddWithValue("@type_id", typeId);
+                command.Parameters.AddWithValue("@type_id", typeId ?? (object)DBNull.Value);
                 command.Parameters.AddWithValue("@codeArticle", codeArticle);
                 command.Parameters.AddWithValue("@userid", userid);
 
@@ -285,7 +286,7 @@ namespace WPFControleSytabex.Model
                      WHERE type_id = @type_id 
                      AND user_id = @userid", connection))
                 {
-                    command.Parameters.AddWithValue("@type_id", typeId);
+                    command.Parameters.AddWithValue("@type_id", typeId ?? (object)DBNull.Value);
                     command.Parameters.AddWithValue("@userid", userid);
 
                     using (SqlDataReader reader = command.ExecuteReader())
@@ -391,7 +392,7 @@ namespace WPFControleSytabex.Model
                         OR CAST(ancien_reperage AS NVARCHAR(MAX)) = @reperage
                     )", connection))
             {
-                command.Parameters.AddWithValue("@type_id", typeId);
+                command.Parameters.AddWithValue("@type_id", typeId ?? (object)DBNull.Value);
                 command.Parameters.AddWithValue("@reperage", reperage);
                 command.Parameters.AddWithValue("@userid", userid);
 
@@ -464,7 +465,7 @@ namespace WPFControleSytabex.Model
                         OR CAST(ancien_reperage AS NVARCHAR(MAX)) = @reperage
                     )", connection))
             {
-                command.Parameters.AddWithValue("@type_id", typeId);
+                command.Parameters.AddWithValue("@type_id", typeId ?? (object)DBNull.Value);
                 command.Parameters.AddWithValue("@reperage", reperage);
                 command.Parameters.AddWithValue("@userid", userid);
 
@@ -534,7 +535,7 @@ namespace WPFControleSytabex.Model
                         OR CAST(ancien_reperage AS NVARCHAR(MAX)) = @reperage
                     )", connection))
             {
-                command.Parameters.AddWithValue("@type_id", typeId);
+                command.Parameters.AddWithValue("@type_id", typeId ?? (object)DBNull.Value);
                 command.Parameters.AddWithValue("@reperage", reperage);
                 command.Parameters.AddWithValue("@userid", userid);
 

@@ -43,6 +43,7 @@ public class ProduitBddTests : IClassFixture<BaseDeTest>
         Produit divers = Assert.Single(Chercher("DIVERS", client, "R-ANC"));
         Assert.Equal(("Manille", client.ToString(), "R-ANC"), (divers.Designation, divers.UserId, divers.AncienReperage));
         Assert.Empty(Chercher("CEEP", client, "R-CT"));
+        Assert.Empty(Chercher("INCONNU", client, "R-CT"));
     }
 
     [Fact]
