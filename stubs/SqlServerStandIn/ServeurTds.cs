@@ -119,10 +119,7 @@ internal sealed class SessionTds : IDisposable
                     Envoyer(attention);
                     break;
                 default:
-                    var erreur = new Jetons();
-                    erreur.Erreur(50000, $"Type de message TDS 0x{type:X2} non pris en charge.");
-                    erreur.Done(0xFD, DoneError, 0, 0);
-                    Envoyer(erreur);
+                    EnvoyerErreur(new Jetons(), 50000, $"Type de message TDS 0x{type:X2} non pris en charge.", 0xFD);
                     break;
             }
         }
@@ -245,20 +242,16 @@ internal sealed class SessionTds : IDisposable
             valeurs.Add((nom, valeur, (statut & 0x02) == 0));
         }
 
-        var jetons = new Jetons();
         if (!procedure.Equals("sp_executesql", StringComparison.OrdinalIgnoreCase) || valeurs.Count == 0 || valeurs[0].Valeur is not string instruction)
         {
-            jetons.Erreur(2812, $"Could not find stored procedure '{procedure}'.");
-            jetons.Done(0xFE, DoneError, 0, 0);
-            Envoyer(jetons);
+            EnvoyerErreur(new Jetons(), 2812, $"Could not find stored procedure '{procedure}'.", 0xFE);
             return;
         }
         string declaration = valeurs.Count > 1 ? valeurs[1].Valeur as string ?? "" : "";
-        foreach (var manquante in valeurs.Skip(2).Where(v => !v.Fournie))
+        string? manquante = valeurs.Skip(2).Where(v => !v.Fournie).Select(v => v.Nom).FirstOrDefault();
+        if (manquante != null)
         {
-            jetons.Erreur(8178, $"The parameterized query '({declaration}){instruction}' expects the parameter '{manquante.Nom}', which was not supplied.");
-            jetons.Done(0xFE, DoneError, 0, 0);
-            Envoyer(jetons);
+            EnvoyerErreur(new Jetons(), 8178, $"The parameterized query '({declaration}){instruction}' expects the parameter '{manquante}', which was not supplied.", 0xFE);
             return;
         }
         Executer(instruction, valeurs.Skip(2).ToDictionary(v => v.Nom, v => v.Valeur), true);
@@ -327,9 +320,7 @@ internal sealed class SessionTds : IDisposable
         }
         catch (Exception ex) when (ex is SqliteException or InvalidOperationException or NotSupportedException or FormatException or OverflowException)
         {
-            jetons.Erreur(ex is SqliteException sqlite ? 50000 + sqlite.SqliteErrorCode : 50000, ex.Message);
-            jetons.Done(procedure ? (byte)0xFE : (byte)0xFD, DoneError, 0, 0);
-            Envoyer(jetons);
+            EnvoyerErreur(jetons, ex is SqliteException sqlite ? 50000 + sqlite.SqliteErrorCode : 50000, ex.Message, procedure ? (byte)0xFE : (byte)0xFD);
             return;
         }
         if (procedure)
@@ -341,6 +332,16 @@ internal sealed class SessionTds : IDisposable
         {
             jetons.Done(0xFD, 0, 0, 0);
         }
+        Envoyer(jetons);
+    }
+
+    /// <summary>
+    /// Ends the answer with the error and a DONE (or DONEPROC) token that marks it.
+    /// </summary>
+    private void EnvoyerErreur(Jetons jetons, int numero, string message, byte fin)
+    {
+        jetons.Erreur(numero, message);
+        jetons.Done(fin, DoneError, 0, 0);
         Envoyer(jetons);
     }
 
