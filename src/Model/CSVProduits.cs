@@ -309,7 +309,7 @@ namespace WPFControleSytabex.Model
                         this.ProduitBdd.ReperageCt = this.ProduitBdd.ReperageCt.Substring(2);
                     }
                     else
-                    if (this.ProduitBdd.AncienReperage.StartsWith("CT"))
+                    if (this.ProduitBdd.AncienReperage?.StartsWith("CT") == true)
                     {
                         this.ProduitBdd.AncienReperage = this.ProduitBdd.AncienReperage.Substring(2);
                     }

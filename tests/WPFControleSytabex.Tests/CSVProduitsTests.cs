@@ -86,8 +86,11 @@ public class CSVProduitsTests : IClassFixture<DossierDocuments>
     public void EnregistrementBddSansAncienNumeroPorteUnTiret()
     {
         CSVProduits ligne = Ligne("CTEP2T", "CTEP", "2002", produitBdd: new Produit { ReperageCt = "" });
+        // Les enregistrements de produit_cable sont lus avec un ReperageCt null.
+        CSVProduits cable = Ligne("CTCAB12", "CTCABLE", "Cable", produitBdd: new Produit { ReperageCt = null! });
 
         Assert.Equal("-", ligne.ProduitBdd.AncienReperage);
+        Assert.Equal("-", cable.ProduitBdd.AncienReperage);
     }
 
     [Fact]
