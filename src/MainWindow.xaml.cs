@@ -996,7 +996,7 @@ namespace WPFControleSytabex
         private async Task CreateAndValidateCertificatesAsync()
         {
             bool surleux = false;
-            List<CSVProduits> resultatarray = null;
+            List<CSVProduits> resultatarray = new List<CSVProduits>();
             if (ExcelEditor != null)
             {
                 var selectedProduits = ProduitsPourNavigation.Where(p => p.IsSelected).ToList();
@@ -1032,15 +1032,20 @@ namespace WPFControleSytabex
                     // smaller certificates.
                     if (fullPath.Length > 200)
                     {
-                        resultatarray = SubdiviserProduit(produit);
+                        // Un produit que SubdiviserProduit ne peut pas découper reste tel quel.
+                        resultatarray.AddRange(SubdiviserProduit(produit) ?? new List<CSVProduits> { produit });
                         surleux = true;
+                    }
+                    else
+                    {
+                        resultatarray.Add(produit);
                     }
                 }
                 // Mets a jour la liste des produits a ceux subdivisés et montre un message d'erreur
                 if (surleux == true)
                 {
-                    // Once any product has been subdivided, the list processed below is the one
-                    // returned by SubdiviserProduit, not the original selection.
+                    // Once any product has been subdivided, the list processed below is the
+                    // selection with each too-long product replaced by its parts.
                     selectedProduits = resultatarray;
                     MessageBox.Show("Nous avons détecté un ou plusieurs certificat avec un nom trop long. Nous l'avons modifié automatiquement en plusieurs certificats. Merci de vérifier la bonne réalisation du/des certificat(s)!", "Succès", MessageBoxButton.OK, MessageBoxImage.Information);
                 }
