@@ -217,9 +217,8 @@ namespace WPFControleSytabex.Model
                             }
                             else
                             {
-                                // This is thrown inside the try, so the generic catch below only
-                                // logs it. ProduitBdd is already set at that point, so the
-                                // fallback below does not run.
+                                // The generic catch below lets this one through, so a bad date
+                                // leaves the constructor as it does on the other paths.
                                 throw new FormatException("La date de création est au format incorrect.");
                             }
 
@@ -237,7 +236,7 @@ namespace WPFControleSytabex.Model
                     // DirectoryNotFoundException derive from IOException.
                     Console.WriteLine($"Le fichier 'article.csv' est actuellement utilisé par un autre programme : {ioEx.Message}");
                 }
-                catch (Exception ex)
+                catch (Exception ex) when (ex is not FormatException)
                 {
                     Console.WriteLine($"Erreur lors de la lecture du fichier CSV 'article.csv' : {ex.Message}");
                 }

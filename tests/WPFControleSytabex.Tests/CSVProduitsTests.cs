@@ -102,8 +102,10 @@ public class CSVProduitsTests : IClassFixture<DossierDocuments>
     }
 
     [Fact]
-    public void EnregistrementBddAvecUneDateMalFormeeEchoue()
+    public void UneDateMalFormeeEchoue()
     {
         Assert.Throws<FormatException>(() => Ligne("CTEP2T", "CTEP", "2002", produitBdd: new Produit { ReperageCt = "" }, dateCreation: "2026-03-12"));
+        // Article trouvé dans article.csv : l'erreur atteint l'appelant au lieu d'un produit sans dates.
+        Assert.Throws<FormatException>(() => Ligne("ELCH13-2B", "CEELCH", "A1001", dateCreation: "2026-03-12"));
     }
 }
