@@ -1116,10 +1116,10 @@ namespace WPFControleSytabex
         private List<CSVProduits> SubdiviserProduit(CSVProduits produit)
         {
             string type = produit.CodeArticle.StartsWith("CT") ? "CT" : "CE";
-            // Looks for the first "CE" or "CT" anywhere in the file name, not only in the suffix.
-            // If the client part of the name contains those letters, the cut happens there
-            // instead.
-            int indexCT = produit.NomFichier.IndexOf(type);
+            // Looks for the first "CE " or "CT " in the file name. CréerNomFichier removes every
+            // space from the client part, so those letters in the client name are not taken for
+            // the marker.
+            int indexCT = produit.NomFichier.IndexOf(type + " ");
             if (indexCT == -1)
             {
                 return null;
