@@ -188,7 +188,7 @@ namespace WPFControleSytabex
 
         public void UpdateDisplay(string codeCertificat)
         {
-            ExcelViewer.ExcelDisplay(ProduitSelectionne.CodeCertificat);
+            ExcelViewer.ExcelDisplay(codeCertificat);
         }
 
     }
