@@ -900,8 +900,8 @@ public partial class ExcelViewerUserControl : UserControl
             // These settings only affect the PDF written below, because the spreadsheet copy was
             // already saved. They fit the sheet to the page and drop all four margins.
             worksheet.PrintOptions.FitToPage = true;
-            worksheet.PrintOptions.FitWorksheetHeightToPages = 0;
-            worksheet.PrintOptions.FitWorksheetWidthToPages = 0;
+            worksheet.PrintOptions.FitWorksheetHeightToPages = 1;
+            worksheet.PrintOptions.FitWorksheetWidthToPages = 1;
             worksheet.PrintOptions.TopMargin = 0;
             worksheet.PrintOptions.BottomMargin = 0;
             worksheet.PrintOptions.LeftMargin = 0;

@@ -65,8 +65,9 @@ public sealed class PdfSaveOptions : SaveOptions
 
     /// <summary>
     /// Lays out each sheet's cell texts on A4 pages, columns as wide as in the sheet, inside the
-    /// sheet's print margins; FitToPage scales the sheet down to one page wide (and one page high
-    /// when FitWorksheetHeightToPages is 1).
+    /// sheet's print margins; FitToPage scales the sheet down to one page wide when
+    /// FitWorksheetWidthToPages is 1 and one page high when FitWorksheetHeightToPages is 1 (0 sets
+    /// no limit).
     /// </summary>
     internal override void Save(ExcelFile file, string path)
     {
@@ -87,7 +88,7 @@ public sealed class PdfSaveOptions : SaveOptions
             }
             double hauteurTotale = Enumerable.Range(1, worksheet.LastRow).Sum(worksheet.RowHeight);
             double echelle = 1;
-            if (options.FitToPage && options.FitWorksheetWidthToPages <= 1 && positions[^1] > largeurUtile)
+            if (options.FitToPage && options.FitWorksheetWidthToPages == 1 && positions[^1] > largeurUtile)
             {
                 echelle = largeurUtile / positions[^1];
             }
