@@ -455,7 +455,7 @@ namespace WPFControleSytabex
                 var result = MessageBox.Show(message, title, MessageBoxButton.YesNo, MessageBoxImage.Question);
                 if (result == MessageBoxResult.No)
                 {
-                    if (File.Exists("C:\\Users\\Paul\\Documents\\CSV"))
+                    if (Directory.Exists("C:\\Users\\Paul\\Documents\\CSV"))
                     {
                         CheminCertificatMainWindow = "C:\\Users\\Paul\\Documents\\TESTCertificat";
                         if (!File.Exists(CheminCertificatMainWindow))
@@ -464,7 +464,7 @@ namespace WPFControleSytabex
                             Directory.CreateDirectory(CheminCertificatMainWindow);
                         }
                     }
-                    else if (File.Exists("C:\\Users\\Paul Martin\\Documents\\CSV"))
+                    else if (Directory.Exists("C:\\Users\\Paul Martin\\Documents\\CSV"))
                     {
                         CheminCertificatMainWindow = "C:\\Users\\Paul Martin\\Documents\\TESTCertificat";
                         if (!File.Exists(CheminCertificatMainWindow))
@@ -473,7 +473,7 @@ namespace WPFControleSytabex
                             Directory.CreateDirectory(CheminCertificatMainWindow);
                         }
                     }
-                    else if (File.Exists("C:\\Users\\Paul Martin\\OneDrive\\Documents\\CSV"))
+                    else if (Directory.Exists("C:\\Users\\Paul Martin\\OneDrive\\Documents\\CSV"))
                     {
                         CheminCertificatMainWindow = "C:\\Users\\Paul Martin\\OneDrive\\Documents\\TESTCertificat";
                         if (!File.Exists(CheminCertificatMainWindow))
@@ -497,7 +497,7 @@ namespace WPFControleSytabex
                 var result = MessageBox.Show(message, title, MessageBoxButton.YesNo, MessageBoxImage.Question);
                 if (result == MessageBoxResult.No)
                 {
-                    if (File.Exists("C:\\Users\\Paul\\Documents\\CSV"))
+                    if (Directory.Exists("C:\\Users\\Paul\\Documents\\CSV"))
                     {
                         CheminCertificatMainWindow = "C:\\Users\\Paul\\Documents\\TESTCertificat";
                         if (!File.Exists(CheminCertificatMainWindow))
@@ -506,7 +506,7 @@ namespace WPFControleSytabex
                             Directory.CreateDirectory(CheminCertificatMainWindow);
                         }
                     }
-                    else if (File.Exists("C:\\Users\\Paul Martin\\Documents\\CSV"))
+                    else if (Directory.Exists("C:\\Users\\Paul Martin\\Documents\\CSV"))
                     {
                         CheminCertificatMainWindow = "C:\\Users\\Paul Martin\\Documents\\TESTCertificat";
                         if (!File.Exists(CheminCertificatMainWindow))
@@ -515,7 +515,7 @@ namespace WPFControleSytabex
                             Directory.CreateDirectory(CheminCertificatMainWindow);
                         }
                     }
-                    else if (File.Exists("C:\\Users\\Paul Martin\\OneDrive\\Documents\\CSV"))
+                    else if (Directory.Exists("C:\\Users\\Paul Martin\\OneDrive\\Documents\\CSV"))
                     {
                         CheminCertificatMainWindow = "C:\\Users\\Paul Martin\\OneDrive\\Documents\\TESTCertificat";
                         if (!File.Exists(CheminCertificatMainWindow))
