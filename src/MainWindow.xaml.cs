@@ -903,11 +903,14 @@ namespace WPFControleSytabex
             {
                 // Gérer les erreurs d'ouverture de fichier
                 Console.WriteLine($"Le fichier est actuellement utilisé par un autre programme : {ioEx.Message}"); // Message pour le dev...
+                // L'analyse s'arrête et montre l'erreur, plutôt que de donner un code générique.
+                throw;
             }
             catch (Exception ex)
             {
                 // Gérer les autres erreurs
                 Console.WriteLine($"Erreur lors de la lecture du fichier CSV : {ex.Message}");
+                throw;
             }
 
             // Utiliser 'codeArticle' pour vérifier le début
