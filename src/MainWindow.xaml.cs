@@ -982,10 +982,13 @@ namespace WPFControleSytabex
             try
             {
                 Mouse.OverrideCursor = Cursors.Wait;
-                await CreateAndValidateCertificatesAsync();
-                // The counters are read after the work completes. They are properties of the
-                // window and are never reset here, so repeated runs add to them.
-                MessageBox.Show($"Les certificats ont été créés avec succès. Produits créés {NbrProduitsSelectionnésCreate} Produits ajoutés en BDD {NbrProduitsSelectionnésAddBdd}", "Succès", MessageBoxButton.OK, MessageBoxImage.Information);
+                // No success message when the work stopped before creating anything.
+                if (await CreateAndValidateCertificatesAsync())
+                {
+                    // The counters are read after the work completes. They are properties of the
+                    // window and are never reset here, so repeated runs add to them.
+                    MessageBox.Show($"Les certificats ont été créés avec succès. Produits créés {NbrProduitsSelectionnésCreate} Produits ajoutés en BDD {NbrProduitsSelectionnésAddBdd}", "Succès", MessageBoxButton.OK, MessageBoxImage.Information);
+                }
             }
             catch (Exception ex)
             {
@@ -996,7 +999,7 @@ namespace WPFControleSytabex
                 Mouse.OverrideCursor = null;
             }
         }
-        private async Task CreateAndValidateCertificatesAsync()
+        private async Task<bool> CreateAndValidateCertificatesAsync()
         {
             bool surleux = false;
             List<CSVProduits> resultatarray = new List<CSVProduits>();
@@ -1007,7 +1010,7 @@ namespace WPFControleSytabex
                 if (!selectedProduits.Any())
                 {
                     MessageBox.Show("Aucun produit sélectionné. Veuillez sélectionner au moins un produit pour créer les certificats.", "Erreur", MessageBoxButton.OK, MessageBoxImage.Warning);
-                    return;
+                    return false;
                 }
 
                 //Si le produit à pour libeler un nom trop long, on le subdivise en plusieurs produits
@@ -1113,7 +1116,9 @@ namespace WPFControleSytabex
             else
             {
                 MessageBox.Show("Le composant ExcelEditor n'est pas disponible.", "Erreur", MessageBoxButton.OK, MessageBoxImage.Error);
+                return false;
             }
+            return true;
         }
 
         private List<CSVProduits> SubdiviserProduit(CSVProduits produit)
