@@ -1207,7 +1207,7 @@ namespace WPFControleSytabex
         {
             try
             {
-                Process printProcess = new Process();
+                using Process printProcess = new Process();
                 printProcess.StartInfo.FileName = cheminPdf;
                 printProcess.StartInfo.UseShellExecute = true;
                 // The "print" verb hands the PDF to the program registered for it in the shell.
