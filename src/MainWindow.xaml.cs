@@ -982,7 +982,7 @@ namespace WPFControleSytabex
             try
             {
                 Mouse.OverrideCursor = Cursors.Wait;
-                // No success message when the work stopped before creating anything.
+                // No success message when the work did not start (no product selected, no editor).
                 if (await CreateAndValidateCertificatesAsync())
                 {
                     // The counters are read after the work completes. They are properties of the
