@@ -140,7 +140,7 @@ namespace WPFControleSytabex
                             DynamicContentControl.Content = new CTELCAB_UserCtrl { ProduitSelectionne = newProduit };
                             break;
                         case "CEHARN":
-                            DynamicContentControl.Content = new CEHARN__UserCtrl { ProduitSelectionne = newProduit };
+                            DynamicContentControl.Content = new CEHARN_UserCtrl { ProduitSelectionne = newProduit };
                             break;
                         case "CTHARN":
                             DynamicContentControl.Content = new CTHARN_UserCtrl { ProduitSelectionne = newProduit };

@@ -4,14 +4,14 @@ using WPFControleSytabex.Model;
 
 namespace WPFControleSytabex.Foms
 {
-    public partial class CEHARN__UserCtrl : UserControl
+    public partial class CEHARN_UserCtrl : UserControl
     {
         /// <summary>
         /// Dependency property so a parent can bind the product being edited; it is null until one
         /// is selected.
         /// </summary>
         public static readonly DependencyProperty ProduitSelectionneProperty =
-            DependencyProperty.Register(nameof(ProduitSelectionne), typeof(CSVProduits), typeof(CEHARN__UserCtrl), new PropertyMetadata(null));
+            DependencyProperty.Register(nameof(ProduitSelectionne), typeof(CSVProduits), typeof(CEHARN_UserCtrl), new PropertyMetadata(null));
 
         public CSVProduits ProduitSelectionne
         {
@@ -19,7 +19,7 @@ namespace WPFControleSytabex.Foms
             set { SetValue(ProduitSelectionneProperty, value); }
         }
 
-        public CEHARN__UserCtrl()
+        public CEHARN_UserCtrl()
         {
             InitializeComponent();
         }
