@@ -55,7 +55,7 @@ namespace WPFControleSytabex.Foms
         private ExcelEditorUserControl FindExcelEditor()
         {
             // Assuming MainWindow is your main window class and it contains ExcelEditorUserControl
-            return (Application.Current.MainWindow as FrameworkElement)?.FindName("ExcelEditor") as ExcelEditorUserControl;
+            return Application.Current.MainWindow?.FindName("ExcelEditor") as ExcelEditorUserControl;
         }
     }
 }

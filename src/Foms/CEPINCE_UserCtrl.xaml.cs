@@ -70,7 +70,7 @@ namespace WPFControleSytabex.Foms
         /// </summary>
         private ExcelEditorUserControl FindExcelEditor()
         {
-            return (Application.Current.MainWindow as FrameworkElement)?.FindName("ExcelEditor") as ExcelEditorUserControl;
+            return Application.Current.MainWindow?.FindName("ExcelEditor") as ExcelEditorUserControl;
         }
     }
 }

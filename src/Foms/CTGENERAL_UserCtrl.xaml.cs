@@ -55,7 +55,7 @@ namespace WPFControleSytabex.Foms
         {
             // Null when the main window is missing or holds no element named ExcelEditor; the
             // caller then skips the refresh.
-            return (Application.Current.MainWindow as FrameworkElement)?.FindName("ExcelEditor") as ExcelEditorUserControl;
+            return Application.Current.MainWindow?.FindName("ExcelEditor") as ExcelEditorUserControl;
         }
     }
 }

@@ -61,7 +61,7 @@ namespace WPFControleSytabex.Foms
         {
             // Finds the preview by its name in the main window; returns null if that window is not
             // set or holds no element named ExcelEditor.
-            return (Application.Current.MainWindow as FrameworkElement)?.FindName("ExcelEditor") as ExcelEditorUserControl;
+            return Application.Current.MainWindow?.FindName("ExcelEditor") as ExcelEditorUserControl;
         }
     }
 
