@@ -42,9 +42,9 @@ namespace WPFControleSytabex.Foms
             // Call the UpdateDisplay method on the ExcelEditorUserControl
             if (ProduitSelectionne != null && ProduitSelectionne.ProduitBdd != null)
             {
-                string certificatPath = ProduitSelectionne.CodeCertificat;
+                string codeCertificat = ProduitSelectionne.CodeCertificat;
                 var excelEditorUserControl = FindExcelEditor();
-                excelEditorUserControl?.UpdateDisplay(certificatPath);
+                excelEditorUserControl?.UpdateDisplay(codeCertificat);
             }
         }
 

@@ -40,9 +40,9 @@ namespace WPFControleSytabex.Foms
             if (ProduitSelectionne != null && ProduitSelectionne.ProduitBdd != null)
             {
 
-                string certificat = ProduitSelectionne.CodeCertificat;
+                string codeCertificat = ProduitSelectionne.CodeCertificat;
                 var excelEditor = FindExcelEditor();
-                excelEditor?.UpdateDisplay(certificat);
+                excelEditor?.UpdateDisplay(codeCertificat);
             }
         }
 

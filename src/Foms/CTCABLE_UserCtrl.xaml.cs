@@ -50,7 +50,7 @@ namespace WPFControleSytabex.Foms
             {
                 // The preview is keyed by certificate code, not by the product itself, so only the
                 // sheet for that code refreshes.
-                string codeMarquage = ProduitSelectionne.CodeCertificat;
+                string codeCertificat = ProduitSelectionne.CodeCertificat;
 
                 // Trouver l'instance de ExcelEditorUserControl
                 ExcelEditorUserControl excelEditor = FindExcelEditor();
@@ -58,7 +58,7 @@ namespace WPFControleSytabex.Foms
                 // Vérifier que excelEditor est non-null avant de l'utiliser
                 if (excelEditor != null)
                 {
-                    excelEditor.UpdateDisplay(codeMarquage);
+                    excelEditor.UpdateDisplay(codeCertificat);
                 }
             }
         }
