@@ -118,7 +118,7 @@ namespace WPFControleSytabex
                 }
 
                 // Initialiser FileSystemWatcher
-                articleWatcher = new FileSystemWatcher(chosenFolderPath, "article.csv");
+                articleWatcher = new FileSystemWatcher(chosenFolderPath, fileName);
                 articleWatcher.NotifyFilter = NotifyFilters.LastWrite;
 
                 // Initialiser Timer pour éviter le recharge multiple
@@ -174,7 +174,7 @@ namespace WPFControleSytabex
                     MessageBox.Show("Article.csv mis à jour et fichier CSV ré-analysé !", "Mise à jour", MessageBoxButton.OK, MessageBoxImage.Information);
                 });
             }
-            catch (IOException ioEx)
+            catch (IOException)
             {
                 MessageBox.Show("Impossible de lire 'article.csv' car il est en cours d'utilisation par un autre programme. Fermez Excel et réessayez.", "Erreur", MessageBoxButton.OK, MessageBoxImage.Warning);
             }
@@ -203,7 +203,7 @@ namespace WPFControleSytabex
                 }
 
                 // Initialiser FileSystemWatcher
-                watcher = new FileSystemWatcher(chosenFolderPath, "Liste des articles.csv");
+                watcher = new FileSystemWatcher(chosenFolderPath, fileName);
                 // Only LastWrite changes are watched. A rename or delete of the file does not
                 // trigger a reload.
                 watcher.NotifyFilter = NotifyFilters.LastWrite;
@@ -288,7 +288,7 @@ namespace WPFControleSytabex
                     MessageBox.Show("Liste des articles mise à jour et fichier CSV ré-analysé !", "Mise à jour", MessageBoxButton.OK, MessageBoxImage.Information);
                 });
             }
-            catch (IOException ioEx)
+            catch (IOException)
             {
                 MessageBox.Show("Impossible de lire le fichier car il est en cours d'utilisation par un autre programme. Fermez Excel et réessayez.", "Erreur", MessageBoxButton.OK, MessageBoxImage.Warning);
             }
@@ -615,7 +615,7 @@ namespace WPFControleSytabex
                                             choixProduit, // ProduitBdd
                                             repPrec, // AncienNumero
                                             isCT ? new ObservableCollection<Produit>(produitDeLaBaseDeDonnées.ObtenirProduitsCTParReperageEtType(codeCert, userID, repPrec, repActuel, connection, codeArticle)) : null, // LesProduitBdds
-                                            (string)null // PathPdf
+                                            null // PathPdf
                                         );
 
                                         produitCsv.PathPdf = CreatePath(produitCsv);
@@ -710,10 +710,9 @@ namespace WPFControleSytabex
                 throw new ArgumentException("Le NomClient et le NumBL ne peuvent pas être vides.");
             }
 
-            string nomClientSansEspaces = produit.NomClient;
             // Unlike the username lookup, é and è are removed entirely here rather than replaced.
             // "Société" becomes "Socit" in the folder name.
-            nomClientSansEspaces = nomClientSansEspaces.Replace(" ", "").Replace(".", "").Replace("(", "").Replace(")", "").Replace("é", "").Replace("è", "").Replace("-", "").Replace("'", "");
+            string nomClientSansEspaces = produit.NomClient.Replace(" ", "").Replace(".", "").Replace("(", "").Replace(")", "").Replace("é", "").Replace("è", "").Replace("-", "").Replace("'", "");
             // Example: DateCreation "12/03/2024", client "Acme SA", BL "77" and owner "Dupont"
             // give <root>\2024\AcmeSA\BL 77\Dupont.
             string path = Path.Combine(anneeControle, nomClientSansEspaces, "BL " + produit.NumBL);
@@ -734,13 +733,13 @@ namespace WPFControleSytabex
             if (produitActuel != null)
             {
                 // Trouver les indices des produits à dupliquer
-                int posOriginaleDansLaListe1 = ListCsv.FindIndex(p => p.UniqueId == produitActuel.UniqueId);
+                int posOriginaleDansListCsv = ListCsv.FindIndex(p => p.UniqueId == produitActuel.UniqueId);
                 // The index is found on a copy, but ToList keeps the same order, so it is also
                 // valid for inserting into ProduitsPourNavigation.
-                int posOriginaleDansLaListe2 = ProduitsPourNavigation.ToList().FindIndex(p => p.UniqueId == produitActuel.UniqueId);
+                int posOriginaleDansNavigation = ProduitsPourNavigation.ToList().FindIndex(p => p.UniqueId == produitActuel.UniqueId);
 
                 // Vérifier que les indices sont valides
-                if (posOriginaleDansLaListe1 == -1 || posOriginaleDansLaListe2 == -1)
+                if (posOriginaleDansListCsv == -1 || posOriginaleDansNavigation == -1)
                 {
                     MessageBox.Show("Produit en cours de modification introuvable dans les listes.", "Erreur", MessageBoxButton.OK, MessageBoxImage.Warning);
                     return;
@@ -776,13 +775,13 @@ namespace WPFControleSytabex
                 }
 
                 // Insérer les produits dupliqués dans les listes après l'original
-                ListCsv.InsertRange(posOriginaleDansLaListe1 + 1, produitsDupliques);
+                ListCsv.InsertRange(posOriginaleDansListCsv + 1, produitsDupliques);
                 // The insertion position moves forward after each insert, so the copies keep their
                 // order right after the original.
                 foreach (var produitDuplique in produitsDupliques)
                 {
-                    ProduitsPourNavigation.Insert(posOriginaleDansLaListe2 + 1, produitDuplique);
-                    posOriginaleDansLaListe2++;
+                    ProduitsPourNavigation.Insert(posOriginaleDansNavigation + 1, produitDuplique);
+                    posOriginaleDansNavigation++;
                 }
 
 
@@ -831,28 +830,26 @@ namespace WPFControleSytabex
             {
                 concatCe = "CE " + numero;
             }
-            string nomClientSansEspaces = nomClient;
-            nomClientSansEspaces = nomClientSansEspaces.Replace(" ", "").Replace(".", "").Replace("(", "").Replace(")", "").Replace("é", "").Replace("è", "").Replace("-", "").Replace("'", "");
-            string CréerNomFichier = $"{nomClientSansEspaces}_BL {numBL}_Le {mois}_{concatCe}";
-            return CréerNomFichier;
+            string nomClientSansEspaces = nomClient.Replace(" ", "").Replace(".", "").Replace("(", "").Replace(")", "").Replace("é", "").Replace("è", "").Replace("-", "").Replace("'", "");
+            return $"{nomClientSansEspaces}_BL {numBL}_Le {mois}_{concatCe}";
         }
-        public void SetGuidForMatchingProducts(List<CSVProduits> list1, List<CSVProduits> list2)
+        public void SetGuidForMatchingProducts(List<CSVProduits> lignesCsv, List<CSVProduits> produitsNavigation)
         {
-            foreach (var produit1 in list1)
+            foreach (var ligneCsv in lignesCsv)
             {
                 // Rows are matched on the trimmed article code, serial, BL and date. Only the
                 // first matching navigation item is used. If two grid rows match the same item,
                 // that item keeps the Guid of the last one.
-                var produitCorrespondant = list2.FirstOrDefault(p =>
-                    p.CodeArticle?.Trim() == produit1.CodeArticle?.Trim() &&
-                    p.NumSerie?.Trim() == produit1.NumSerie?.Trim() &&
-                    p.NumBL?.Trim() == produit1.NumBL?.Trim() &&
-                    p.DateCreation?.Trim() == produit1.DateCreation?.Trim());
+                var produitCorrespondant = produitsNavigation.FirstOrDefault(p =>
+                    p.CodeArticle?.Trim() == ligneCsv.CodeArticle?.Trim() &&
+                    p.NumSerie?.Trim() == ligneCsv.NumSerie?.Trim() &&
+                    p.NumBL?.Trim() == ligneCsv.NumBL?.Trim() &&
+                    p.DateCreation?.Trim() == ligneCsv.DateCreation?.Trim());
 
                 if (produitCorrespondant != null)
                 {
                     var newGuid = Guid.NewGuid();
-                    produit1.UniqueId = newGuid;
+                    ligneCsv.UniqueId = newGuid;
                     produitCorrespondant.UniqueId = newGuid;
                 }
             }
@@ -879,9 +876,8 @@ namespace WPFControleSytabex
                 using (var reader = new StreamReader(stream, Encoding.GetEncoding("Windows-1252")))
                 {
                     // Lire l'en-tête
-                    var headerLine = reader.ReadLine();
+                    reader.ReadLine();
 
-                    int rowNumber = 0; // Compteur pour les lignes de données
                     while (!reader.EndOfStream)
                     {
                         var line = reader.ReadLine();
@@ -895,7 +891,6 @@ namespace WPFControleSytabex
                                 return values[9].Trim();
                             }
                         }
-                        rowNumber++;
                     }
                 }
             }
@@ -1001,12 +996,12 @@ namespace WPFControleSytabex
         }
         private async Task<bool> CreateAndValidateCertificatesAsync()
         {
-            bool surleux = false;
-            List<CSVProduits> resultatarray = new List<CSVProduits>();
+            bool nomTropLong = false;
+            List<CSVProduits> produitsATraiter = new List<CSVProduits>();
             if (ExcelEditor != null)
             {
                 var selectedProduits = ProduitsPourNavigation.Where(p => p.IsSelected).ToList();
-                NbrProduitsSelectionnés = selectedProduits.Count();
+                NbrProduitsSelectionnés = selectedProduits.Count;
                 if (!selectedProduits.Any())
                 {
                     MessageBox.Show("Aucun produit sélectionné. Veuillez sélectionner au moins un produit pour créer les certificats.", "Erreur", MessageBoxButton.OK, MessageBoxImage.Warning);
@@ -1039,20 +1034,20 @@ namespace WPFControleSytabex
                     if (fullPath.Length > 200)
                     {
                         // Un produit que SubdiviserProduit ne peut pas découper reste tel quel.
-                        resultatarray.AddRange(SubdiviserProduit(produit) ?? new List<CSVProduits> { produit });
-                        surleux = true;
+                        produitsATraiter.AddRange(SubdiviserProduit(produit) ?? new List<CSVProduits> { produit });
+                        nomTropLong = true;
                     }
                     else
                     {
-                        resultatarray.Add(produit);
+                        produitsATraiter.Add(produit);
                     }
                 }
                 // Mets a jour la liste des produits a ceux subdivisés et montre un message d'erreur
-                if (surleux == true)
+                if (nomTropLong)
                 {
                     // Once any product has been subdivided, the list processed below is the
                     // selection with each too-long product replaced by its parts.
-                    selectedProduits = resultatarray;
+                    selectedProduits = produitsATraiter;
                     MessageBox.Show("Nous avons détecté un ou plusieurs certificat avec un nom trop long. Nous l'avons modifié automatiquement en plusieurs certificats. Merci de vérifier la bonne réalisation du/des certificat(s)!", "Succès", MessageBoxButton.OK, MessageBoxImage.Information);
                 }
                 foreach (var produit in selectedProduits)
@@ -1127,15 +1122,15 @@ namespace WPFControleSytabex
             // Looks for the first "CE " or "CT " in the file name. CréerNomFichier removes every
             // space from the client part, so those letters in the client name are not taken for
             // the marker.
-            int indexCT = produit.NomFichier.IndexOf(type + " ");
-            if (indexCT == -1)
+            int indexType = produit.NomFichier.IndexOf(type + " ");
+            if (indexType == -1)
             {
                 return null;
             }
             // Everything after the marker is treated as the reference list. For "Client_BL 12_Le
             // 01-02-2024_CE A1+A2+A3" that gives "A1+A2+A3", which becomes the groups "A1+A2" and
             // "A3".
-            string rep = produit.NomFichier.Substring(indexCT + type.Length).Trim();
+            string rep = produit.NomFichier.Substring(indexType + type.Length).Trim();
             rep = rep.Replace("\r", "").Replace("\n", "").Replace("\t", "");
 
             // Séparer les numéros de repérage par '+'
@@ -1169,7 +1164,7 @@ namespace WPFControleSytabex
                 // Rejoindre les éléments du groupe courant avec '+' comme séparateur
                 string joinedReps = string.Join("+", subReps);
 
-                CSVProduits produit2 = new CSVProduits()
+                CSVProduits sousProduit = new CSVProduits()
                 {
                     CodeArticle = produit.CodeArticle,
                     CodeCertificat = produit.CodeCertificat,
@@ -1178,25 +1173,25 @@ namespace WPFControleSytabex
                     NomClient = produit.NomClient,
                     NumBL = produit.NumBL,
                     DateCreation = produit.DateCreation,
-                    NomFichier = produit.NomFichier.Substring(0, indexCT) + type + " " + joinedReps,
+                    NomFichier = produit.NomFichier.Substring(0, indexType) + type + " " + joinedReps,
                 };
                 // The group of references replaces the repérage field that matches the certificate
                 // type. ProduitBdd must be non-null here, otherwise the cloned value is null and
                 // this line throws.
                 if (type == "CE")
                 {
-                    produit2.ProduitBdd.ReperageCe = joinedReps;
+                    sousProduit.ProduitBdd.ReperageCe = joinedReps;
                 }
                 else
                 {
-                    produit2.ProduitBdd.ReperageCt = joinedReps;
+                    sousProduit.ProduitBdd.ReperageCt = joinedReps;
                 }
-                produit2.NumSerie = joinedReps;
-                produit2.ProduitBdd.NomFichier = produit2.NomFichier;
+                sousProduit.NumSerie = joinedReps;
+                sousProduit.ProduitBdd.NomFichier = sousProduit.NomFichier;
                 // The new parts are marked selected so they are treated like the products they
                 // replace.
-                produit2.IsSelected = true;
-                produits.Add(produit2);
+                sousProduit.IsSelected = true;
+                produits.Add(sousProduit);
 
             }
             return produits;
@@ -1267,39 +1262,37 @@ namespace WPFControleSytabex
 
                     using (SqlCommand command = new SqlCommand(insertQuery, connection))
                     {
-                        {
-                            // Null strings are sent as DBNull so the columns receive SQL NULL.
-                            // AddWithValue rejects a plain null.
-                            command.Parameters.AddWithValue("@designation", produit.ProduitBdd.Designation ?? (object)DBNull.Value);
-                            command.Parameters.AddWithValue("@observations", produit.ProduitBdd.Observations ?? (object)DBNull.Value);
-                            command.Parameters.AddWithValue("@chemin", produit.PathPdf ?? (object)DBNull.Value);
-                            command.Parameters.AddWithValue("@type_id", typeId);
-                            command.Parameters.AddWithValue("@nom_fichier", produit.NomFichier ?? (object)DBNull.Value);
-                            command.Parameters.AddWithValue("@user_id", userId);
-                            command.Parameters.AddWithValue("@num_bl", produit.NumBL ?? (object)DBNull.Value);
-                            command.Parameters.AddWithValue("@contact", produit.NomProprietaire ?? (object)DBNull.Value);
-                            command.Parameters.AddWithValue("@reperage_ct", produit.ProduitBdd.ReperageCt ?? (object)DBNull.Value);
-                            command.Parameters.AddWithValue("@ancien_reperage", produit.ProduitBdd.AncienReperage ?? (object)DBNull.Value);
-                            command.Parameters.AddWithValue("@reperage_ce", produit.ProduitBdd.ReperageCe ?? (object)DBNull.Value);
-                            command.Parameters.AddWithValue("@nombre_brin", produit.ProduitBdd.NombreBrin ?? (object)DBNull.Value);
-                            command.Parameters.AddWithValue("@longueur_utile", produit.ProduitBdd.LongueurUtile ?? (object)DBNull.Value);
-                            command.Parameters.AddWithValue("@accessoires", produit.ProduitBdd.Accessoires ?? (object)DBNull.Value);
-                            command.Parameters.AddWithValue("@coef_securite", produit.ProduitBdd.CoefSecurite ?? (object)DBNull.Value);
-                            command.Parameters.AddWithValue("@diametre", produit.ProduitBdd.Diametre ?? (object)DBNull.Value);
-                            command.Parameters.AddWithValue("@cmu_ensemble_brins", produit.ProduitBdd.CmuEnsembleBrins ?? (object)DBNull.Value);
-                            command.Parameters.AddWithValue("@reglage", produit.ProduitBdd.Reglage ?? (object)DBNull.Value);
-                            command.Parameters.AddWithValue("@couleur", produit.ProduitBdd.Couleur ?? (object)DBNull.Value);
-                            command.Parameters.AddWithValue("@largeur_sangle", produit.ProduitBdd.LargeurSangle ?? (object)DBNull.Value);
-                            command.Parameters.AddWithValue("@charge_traction", produit.ProduitBdd.ChargeTraction ?? (object)DBNull.Value);
-                            command.Parameters.AddWithValue("@date_limite_controle", produit.ProduitBdd.DateLimiteControle ?? (object)DBNull.Value);
-                            command.Parameters.AddWithValue("@date_creation", produit.DateCreation ?? (object)DBNull.Value);
-                            command.Parameters.AddWithValue("@AllTextCertificat", produit.ProduitBdd.AllTextCertificat ?? (object)DBNull.Value);
-                            command.Parameters.AddWithValue("@CMU", produit.ProduitBdd.CMU ?? (object)DBNull.Value);
-                            command.Parameters.AddWithValue("@CodeArticle", produit.CodeArticle ?? (object)DBNull.Value);
-                            command.Parameters.AddWithValue("@DateHarn", produit.ProduitBdd.DateHarn ?? (object)DBNull.Value);
+                        // Null strings are sent as DBNull so the columns receive SQL NULL.
+                        // AddWithValue rejects a plain null.
+                        command.Parameters.AddWithValue("@designation", produit.ProduitBdd.Designation ?? (object)DBNull.Value);
+                        command.Parameters.AddWithValue("@observations", produit.ProduitBdd.Observations ?? (object)DBNull.Value);
+                        command.Parameters.AddWithValue("@chemin", produit.PathPdf ?? (object)DBNull.Value);
+                        command.Parameters.AddWithValue("@type_id", typeId);
+                        command.Parameters.AddWithValue("@nom_fichier", produit.NomFichier ?? (object)DBNull.Value);
+                        command.Parameters.AddWithValue("@user_id", userId);
+                        command.Parameters.AddWithValue("@num_bl", produit.NumBL ?? (object)DBNull.Value);
+                        command.Parameters.AddWithValue("@contact", produit.NomProprietaire ?? (object)DBNull.Value);
+                        command.Parameters.AddWithValue("@reperage_ct", produit.ProduitBdd.ReperageCt ?? (object)DBNull.Value);
+                        command.Parameters.AddWithValue("@ancien_reperage", produit.ProduitBdd.AncienReperage ?? (object)DBNull.Value);
+                        command.Parameters.AddWithValue("@reperage_ce", produit.ProduitBdd.ReperageCe ?? (object)DBNull.Value);
+                        command.Parameters.AddWithValue("@nombre_brin", produit.ProduitBdd.NombreBrin ?? (object)DBNull.Value);
+                        command.Parameters.AddWithValue("@longueur_utile", produit.ProduitBdd.LongueurUtile ?? (object)DBNull.Value);
+                        command.Parameters.AddWithValue("@accessoires", produit.ProduitBdd.Accessoires ?? (object)DBNull.Value);
+                        command.Parameters.AddWithValue("@coef_securite", produit.ProduitBdd.CoefSecurite ?? (object)DBNull.Value);
+                        command.Parameters.AddWithValue("@diametre", produit.ProduitBdd.Diametre ?? (object)DBNull.Value);
+                        command.Parameters.AddWithValue("@cmu_ensemble_brins", produit.ProduitBdd.CmuEnsembleBrins ?? (object)DBNull.Value);
+                        command.Parameters.AddWithValue("@reglage", produit.ProduitBdd.Reglage ?? (object)DBNull.Value);
+                        command.Parameters.AddWithValue("@couleur", produit.ProduitBdd.Couleur ?? (object)DBNull.Value);
+                        command.Parameters.AddWithValue("@largeur_sangle", produit.ProduitBdd.LargeurSangle ?? (object)DBNull.Value);
+                        command.Parameters.AddWithValue("@charge_traction", produit.ProduitBdd.ChargeTraction ?? (object)DBNull.Value);
+                        command.Parameters.AddWithValue("@date_limite_controle", produit.ProduitBdd.DateLimiteControle ?? (object)DBNull.Value);
+                        command.Parameters.AddWithValue("@date_creation", produit.DateCreation ?? (object)DBNull.Value);
+                        command.Parameters.AddWithValue("@AllTextCertificat", produit.ProduitBdd.AllTextCertificat ?? (object)DBNull.Value);
+                        command.Parameters.AddWithValue("@CMU", produit.ProduitBdd.CMU ?? (object)DBNull.Value);
+                        command.Parameters.AddWithValue("@CodeArticle", produit.CodeArticle ?? (object)DBNull.Value);
+                        command.Parameters.AddWithValue("@DateHarn", produit.ProduitBdd.DateHarn ?? (object)DBNull.Value);
 
-                            command.ExecuteNonQuery();
-                        }
+                        command.ExecuteNonQuery();
                     }
                 }
             }
