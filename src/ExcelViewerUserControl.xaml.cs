@@ -20,7 +20,7 @@ public partial class ExcelViewerUserControl : UserControl
     string embedUrl = string.Empty;
 
     //Set the starting directory to the user's My Documents folder
-    private string repoDirectory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments));
+    private string repoDirectory = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
     /// <summary>
     /// Preferred template locations. When these folders are absent, the code falls back to the same
     /// structure under My Documents.
@@ -240,12 +240,7 @@ public partial class ExcelViewerUserControl : UserControl
                 worksheet.Cells["B16"].Value = produit.NumBL;
                 worksheet.Cells["B17"].Value = produit.NomProprietaire;
 
-                // Always true at this point, since the outer block already requires a non-null
-                // produit.
-                if(produit != null)
-                {
-                    BindCertifWithTypeCert(worksheet, produit);
-                }
+                BindCertifWithTypeCert(worksheet, produit);
             }
 
             // Save the updated workbook to a temporary file
@@ -835,10 +830,9 @@ public partial class ExcelViewerUserControl : UserControl
         try
         {
             // Déterminer le chemin du fichier Excel en fonction du code certificat
-            string modelePathExcel = string.Empty;
             // GuessCodeCert also overwrites the embedUrl field, so saving a record changes which
             // template the preview code would load next.
-            modelePathExcel=GuessCodeCert(produit.CodeCertificat);
+            string modelePathExcel = GuessCodeCert(produit.CodeCertificat);
 
             // In neutral mode the path from GuessCodeCert is replaced by "<code>_N.xlsx" in the
             // Neutre folder. Any non-empty code then yields a path, so the empty check below
