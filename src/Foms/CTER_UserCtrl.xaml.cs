@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using WPFControleSytabex.Model;
-using WPFControleSytabex.Foms;
 using System.Windows.Diagnostics;
 using System.Windows.Controls.Primitives;
 

@@ -3,7 +3,6 @@ using Microsoft.Win32;
 using System.Windows;
 using System.Windows.Controls;
 using WPFControleSytabex.Model;
-using WPFControleSytabex.Foms;
 using System.Windows.Diagnostics;
 using System.Windows.Controls.Primitives;
 

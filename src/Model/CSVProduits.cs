@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Text;
-using WPFControleSytabex.Model;
 
 namespace WPFControleSytabex.Model
 {
@@ -129,7 +128,7 @@ namespace WPFControleSytabex.Model
             UniqueId = aUniqueId;
         }
 
-        #region Metttre la logique des donnée CSV dans ProduitBdd CSVProduits
+        #region Mettre la logique des donnée CSV dans ProduitBdd CSVProduits
         /// <summary>
         /// Fills ProduitBdd from the first article.csv row whose second column matches CodeArticle,
         /// ignoring case. Nothing happens when CodeArticle is null or empty, and ProduitBdd is left
